@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace EllaBex.AwaitHelpers
+{
+		/// <summary>
+		/// Holds no behaviour; Start and Update are empty.
+		/// </summary>
+		public class EnumatorWrapper : MonoBehaviour
+		{
+				// Use this for initialization
+				void Start ()
+				{
+
+				}
+
+				// Update is called once per frame
+				void Update ()
+				{
+
+				}
+		}
+}
