@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using EllaBex.AwaitHelpers;
@@ -37,9 +38,9 @@ namespace EllaBex.Tests
 										run (() => ran = true);
 										Assert.True (ran);
 
-										int thread = 0;
-										await Task.Run (() => run (() => thread = Thread.CurrentThread.ManagedThreadId));
-										Assert.Equal (main, thread);
+										var thread = new TaskCompletionSource<int> ();
+										await Task.Run (() => run (() => thread.SetResult (Thread.CurrentThread.ManagedThreadId)));
+										Assert.Equal (main, await thread.Task);
 								});
 						}
 				}
@@ -102,29 +103,38 @@ namespace EllaBex.Tests
 								Assert.Equal (3, times.Count);
 								Assert.DoesNotContain (-1, times);
 								Assert.Equal (SyncContextUtil.UnityThreadId, resumed);
+
+								// A worker's awaiter may attach only after the main thread has ended the routine.
+								var ended = new AwaitableCoroutine<string> ("wait");
+								await new AwaitableCoroutine<string> ("wait");
+								Assert.True (ended.IsCompleted);
+								var resumedLate = new TaskCompletionSource<int> ();
+								await Task.Run (() => ((INotifyCompletion) ended).OnCompleted (() => resumedLate.SetResult (Thread.CurrentThread.ManagedThreadId)));
+								Assert.Equal (SyncContextUtil.UnityThreadId, await resumedLate.Task.WaitAsync (TimeSpan.FromSeconds (5)));
 						});
 				}
 
 				[Fact]
-				public void AwaitableCoroutine_CancelledToken_StopsSteppingAndDoesNotResume ()
+				public void AwaitableCoroutine_CancelledOrFailing_StopsSteppingAndThrowsToAwaiter ()
 				{
 						Player.Run (async () => {
 								var cancel = new CancellationTokenSource ();
 								var times = new List<float> ();
 								var coroutine = new AwaitableCoroutine<IEnumerator> (Steps (times, 1000)).ConfigureAwait (cancel.Token);
-								bool resumed = false;
-								async Task Await ()
-								{
-										await coroutine;
-										resumed = true;
-								}
-								_ = Await ();
-								await Task.Delay (50);
-								cancel.Cancel ();
+								Func<Task> awaitCoroutine = async () => await coroutine;
+								cancel.CancelAfter (50);
+								await Assert.ThrowsAsync<OperationCanceledException> (() => awaitCoroutine ().WaitAsync (TimeSpan.FromSeconds (5)));
 								int stepped = times.Count;
 								await Task.Delay (100);
 								Assert.Equal (stepped, times.Count);
-								Assert.False (resumed);
+
+								IEnumerator Fail ()
+								{
+										yield return null;
+										throw new InvalidOperationException ("routine failed");
+								}
+								coroutine = new AwaitableCoroutine<IEnumerator> (Fail ());
+								await Assert.ThrowsAsync<InvalidOperationException> (() => awaitCoroutine ().WaitAsync (TimeSpan.FromSeconds (5)));
 						});
 				}
 

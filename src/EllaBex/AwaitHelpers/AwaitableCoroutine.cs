@@ -15,7 +15,7 @@ namespace EllaBex.AwaitHelpers
 		/// </summary>
 		public class AwaitableCoroutine<TInstruction> : INotifyCompletion
 		{
-				protected bool _isDone;
+				protected volatile bool _isDone;
 				protected Exception _exception;
 				protected Action _continuation;
 				protected CancellationToken cancellationToken;
@@ -71,26 +71,31 @@ namespace EllaBex.AwaitHelpers
 				}
 
 				/// <summary>
-				/// Sets the exception before the continuation is scheduled so that GetResult sees
-				/// it.
+				/// Sets the exception before the task is marked done and the continuation is
+				/// scheduled, so that GetResult sees it.
 				/// </summary>
 				public void CompleteTask (Exception e)
 				{
-						_isDone = true;
 						_exception = e;
+						_isDone = true;
 
-						if (_continuation != null) {
-								SyncContextUtil.RunOnUnityScheduler (_continuation);
+						// Whichever of this and OnCompleted takes the continuation schedules it.
+						Action continuation = Interlocked.Exchange (ref _continuation, null);
+						if (continuation != null) {
+								SyncContextUtil.RunOnUnityScheduler (continuation);
 						}
 				}
 
 				/// <summary>
-				/// If the task is already done when this is called, no continuation is scheduled
-				/// here; the subclass hook OnCompleted can handle that case.
+				/// If the task is already done when this is called, the continuation is scheduled
+				/// here; the subclass hook OnCompleted runs after.
 				/// </summary>
 				void INotifyCompletion.OnCompleted (Action continuation)
 				{
-						_continuation = continuation;
+						Interlocked.Exchange (ref _continuation, continuation);
+						if (_isDone && Interlocked.CompareExchange (ref _continuation, null, continuation) == continuation) {
+								SyncContextUtil.RunOnUnityScheduler (continuation);
+						}
 						OnCompleted ();
 				}
 
@@ -102,16 +107,23 @@ namespace EllaBex.AwaitHelpers
 				protected virtual IEnumerator IEnumeratorWrapper ()
 				{
 						while (!_isDone) {
-								// A cancelled token throws inside the coroutine and stops it, but
-								// CompleteTask is never called, so an awaiter is not resumed.
-								cancellationToken.ThrowIfCancellationRequested ();
+								// A cancelled token or a throwing enumerator ends the task with that
+								// exception, so an awaiter is resumed and sees it.
 								if (cancellationToken.IsCancellationRequested) {
 										Debug.Log ("IsCancellationRequested");
-										cancellationToken.ThrowIfCancellationRequested ();
+										CompleteTask (new OperationCanceledException (cancellationToken));
+										yield break;
 								}
 
 								if (Enumerator != null) {
-										if (Enumerator.MoveNext ()) {
+										bool moveNext;
+										try {
+												moveNext = Enumerator.MoveNext ();
+										} catch (Exception ex) {
+												CompleteTask (ex);
+												yield break;
+										}
+										if (moveNext) {
 												Debug.Log ("Enumerator.MoveNext " + Time.time);
 												yield return Enumerator.Current;
 										} else {
@@ -132,8 +144,8 @@ namespace EllaBex.AwaitHelpers
 		}
 
 		/// <summary>
-		/// Variant that carries a result and, unlike the base, completes with a
-		/// TaskCanceledException when cancelled.
+		/// Variant that carries a result and completes with a TaskCanceledException,
+		/// not the base's OperationCanceledException, when cancelled.
 		/// </summary>
 		public class AwaitableCoroutine<TInstruction, TResult> : AwaitableCoroutine<TInstruction>
 		{
@@ -163,12 +175,13 @@ namespace EllaBex.AwaitHelpers
 
 				public void CompleteTask (TResult result, Exception e)
 				{
-						_isDone = true;
 						_exception = e;
 						_result = result;
+						_isDone = true;
 
-						if (_continuation != null) {
-								SyncContextUtil.RunOnUnityScheduler (_continuation);
+						Action continuation = Interlocked.Exchange (ref _continuation, null);
+						if (continuation != null) {
+								SyncContextUtil.RunOnUnityScheduler (continuation);
 						}
 				}
 
